@@ -1,0 +1,20 @@
+namespace ZalriTra.KzdLib.KzTools
+{
+    #region core enum
+    /// <summary>
+    /// 休日or祭日
+    /// </summary>
+    public enum CalendarItemType
+    {
+        /// <summary>
+        /// どちらでもなく予定化
+        /// </summary>
+        Rest,
+        /// <summary>
+        /// 祭日
+        /// </summary>
+        Holiday
+    }
+    #endregion
+
+}
