@@ -88,14 +88,14 @@ namespace ZalriTra.KzdLib.Foundation
         }
 
         /// <summary>
-        /// Yields the gaps inside window not covered by ranges. The merge runs in descending order,
+        /// Yields the gaps inside window not covered by ranges. The merge runs in ascending order,
         /// so the input must be ordered that way.
         /// </summary>
         public static IEnumerable<DateTimeRange> InvertForward(this IEnumerable<DateTimeRange> ranges, DateTimeRange window)
         {
             // Ranges outside the window are dropped first, so an empty result yields the whole
             // window.
-            ranges = ranges.Where(range => range.IntersectsWith(window)).MergeForward();
+            ranges = ranges.Where(range => range.IntersectsWith(window)).MergeBackward();
             using (var it = ranges.GetEnumerator())
             {
                 if (it.MoveNext())
@@ -139,11 +139,11 @@ namespace ZalriTra.KzdLib.Foundation
         }
 
         /// <summary>
-        /// Mirror of InvertForward, using ascending-merged ranges and working down from window.End.
+        /// Mirror of InvertForward, using descending-merged ranges and working down from window.End.
         /// </summary>
         public static IEnumerable<DateTimeRange> InvertBackward(this IEnumerable<DateTimeRange> ranges, DateTimeRange window)
         {
-            ranges = ranges.Where(range => range.IntersectsWith(window)).MergeBackward();
+            ranges = ranges.Where(range => range.IntersectsWith(window)).MergeForward();
             using (var it = ranges.GetEnumerator())
             {
                 if (it.MoveNext())

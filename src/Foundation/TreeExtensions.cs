@@ -96,7 +96,7 @@ namespace ZalriTra.KzdLib.Foundation
         /// run forever.
         /// </summary>
         public static IEnumerable<T> TraverseTreeAsDepthFirst<T>
-            (T root, Func<T, IEnumerable<T>> selector, Func<T, TreePruning> pruner = null)
+            (this T root, Func<T, IEnumerable<T>> selector, Func<T, TreePruning> pruner = null)
         {
             if (pruner == null) { pruner = _ => TreePruning.None; }
             var stack = new Stack<T>();
@@ -169,7 +169,7 @@ namespace ZalriTra.KzdLib.Foundation
         /// Yields self first and the root last; the root is yielded even when self is already the
         /// root.
         /// </summary>
-        public static IEnumerable<T> TraverseAncestors<T>(T self, Func<T, bool> isRoot, Func<T, T> toParent)
+        public static IEnumerable<T> TraverseAncestors<T>(this T self, Func<T, bool> isRoot, Func<T, T> toParent)
         {
             T node = self;
             // toParent must eventually reach a node for which isRoot is true, otherwise this never

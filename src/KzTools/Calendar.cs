@@ -482,7 +482,7 @@ namespace ZalriTra.KzdLib.KzTools {
             if (TimeFrom == TimeSpan.Zero && TimeTo == TimeSpan.FromHours (24d)) {
                 if (DayOfWeek != null) {
                     DateTime startDate = dt.Date;
-                    if (startDate >= DateTo) startDate = DateTo;
+                    if (startDate >= DateTo) startDate = DateUntil;
 
                     if (DayOfWeek.Value == startDate.DayOfWeek) {
                         return new DateTimeRange (startDate, startDate.AddDaysWithSaturation(1d));
