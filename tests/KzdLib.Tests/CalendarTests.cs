@@ -55,6 +55,7 @@ namespace ZalriTra.KzdLib.Tests
             Assert.Equal("85-89 80-84 37-41 32-36 13-17 8-12", S(office.GenerateWorkTimesToPast(R(0, 96))));
             Assert.Equal("0-8 12-13 17-32", S(office.GenerateUnworkTimesToFuture(R(0, 24))));
             Assert.Equal("137-168 168-176", S(office.GenerateUnworkTimesToFuture(R(137, 170))));
+            Assert.Equal("17-24 12-13 -24-8", S(office.GenerateUnworkTimesToPast(R(0, 24))));
 
             Assert.Equal(H(16), office.CalculateWorkSpanToFuture(H(10), TimeSpan.FromHours(5)));
             Assert.Equal(H(72 + 15), office.CalculateWorkSpanToFuture(H(24 + 15), TimeSpan.FromHours(8)));

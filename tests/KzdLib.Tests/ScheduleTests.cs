@@ -40,6 +40,7 @@ namespace ZalriTra.KzdLib.Tests
             var milestone = src.CreateActivityBar(true);
             src.MoveBar(milestone, b);
             var outside = src.CreateActivityBar(false);
+            src.MoveBar(outside, a);
             src.MoveBar(outside, x);
             task.S_ES[0] = new DateTime(2024, 1, 2);
             task.S_EF[0] = new DateTime(2024, 1, 5);
