@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Kouteizu.DataType;
@@ -19,9 +20,9 @@ namespace ZalriTra.KzdLib.Tests
             return node;
         }
 
-        private static string Names(KzTreeNode parent)
+        private static string Names(IEnumerable<KzTreeNode> nodes)
         {
-            return string.Join(",", parent.Nodes.Select(n => n.S_NAME));
+            return string.Join(",", nodes.Select(n => n.S_NAME));
         }
 
         [Fact]
@@ -59,11 +60,11 @@ namespace ZalriTra.KzdLib.Tests
             var result = projector.Project(destRoot, new[] { group }, CancellationToken.None);
 
             Assert.Equal("node#:3, abar#:3, constraint#:1", result.ToString());
-            Assert.Equal("Existing,G", Names(destRoot));
+            Assert.Equal("Existing,G", Names(destRoot.Nodes));
             var groupCopy = destRoot.Nodes[1];
             Assert.Same(groupCopy, result.NodeMap[group]);
             Assert.True(groupCopy.IsGroupNode);
-            Assert.Equal("A,B", Names(groupCopy));
+            Assert.Equal("A,B", Names(groupCopy.Nodes));
             Assert.All(result.NodeMap, kv => Assert.NotEqual(kv.Key.S_STORED_NODEID, kv.Value.S_STORED_NODEID));
             Assert.All(result.ActivityBarMap, kv => Assert.NotEqual(kv.Key.S_STORED_BARID, kv.Value.S_STORED_BARID));
 
@@ -107,8 +108,8 @@ namespace ZalriTra.KzdLib.Tests
                     : projector.PrepareNodeMergeProjection(n => n.S_NAME);
                 var result = projector.Project(destRoot, srcRoot.Nodes, CancellationToken.None);
                 Assert.Same(existing, result.NodeMap[srcRoot.Nodes[1]]);
-                Assert.Equal("A1", Names(existing));
-                return Names(destRoot);
+                Assert.Equal("A1", Names(existing.Nodes));
+                return Names(destRoot.Nodes);
             };
             Assert.Equal("X,A,C,D", project(false));
             Assert.Equal("X,C,A,D", project(true));
@@ -125,7 +126,7 @@ namespace ZalriTra.KzdLib.Tests
             Assert.Throws<ArgumentException>(() => projector.Project(dest.GetRootNode(TreeId.WbsTree), new[] { srcNode(TreeId.ProcedureTree) }, CancellationToken.None));
             Assert.Throws<ArgumentException>(() => projector.Project(dest.GetRootNode(TreeId.ProcedureTree), new[] { srcNode(TreeId.WbsTree) }, CancellationToken.None));
             projector.Project(dest.GetRootNode(TreeId.ProcedureTree), new[] { srcNode(TreeId.ProcedureTree) }, CancellationToken.None);
-            Assert.Equal("N", Names(dest.GetRootNode(TreeId.ProcedureTree)));
+            Assert.Equal("N", Names(dest.GetRootNode(TreeId.ProcedureTree).Nodes));
         }
 
         [Fact]
@@ -139,17 +140,16 @@ namespace ZalriTra.KzdLib.Tests
             var a11 = Node(command, a1, "A11");
             Node(command, a, "A2");
             var b = Node(command, root, "B");
-            Func<System.Collections.Generic.IEnumerable<KzTreeNode>, string> names = ns => string.Join(",", ns.Select(n => n.S_NAME));
 
-            Assert.Equal("A11,A1,A,root", names(a11.EnumerateSelfAndAncestors()));
+            Assert.Equal("A11,A1,A,root", Names(a11.EnumerateSelfAndAncestors()));
             Assert.Equal(3, a11.Level);
             Assert.Equal(1, b.Index);
-            Assert.Equal("A,A1,A11,A2,B", names(root.EnumerateDescendants()));
-            Assert.Equal("A,A1,A2", names(a.EnumerateSelfAndDescendants(maxDepth: 1)));
-            Assert.Equal("A,A1,A2,B", names(root.EnumerateDescendants(maxLevel: 2)));
-            Assert.Equal("A,A2,B", names(root.EnumerateDescendants(n => n != a1)));
+            Assert.Equal("A,A1,A11,A2,B", Names(root.EnumerateDescendants()));
+            Assert.Equal("A,A1,A2", Names(a.EnumerateSelfAndDescendants(maxDepth: 1)));
+            Assert.Equal("A,A1,A2,B", Names(root.EnumerateDescendants(maxLevel: 2)));
+            Assert.Equal("A,A2,B", Names(root.EnumerateDescendants(n => n != a1)));
             Assert.Throws<ArgumentException>(() => root.EnumerateDescendants(1, 1));
-            Assert.Equal("B", names(a.EnumerateSiblings()));
+            Assert.Equal("B", Names(a.EnumerateSiblings()));
             Assert.Empty(root.EnumerateSiblings());
             Assert.Equal("A/A1", a11.GetPathText("/", n => n.S_NAME));
             Assert.Equal("A/A1/A11", a11.GetPathText("/", n => n.S_NAME, includesLeaf: true));
