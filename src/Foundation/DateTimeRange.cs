@@ -246,7 +246,7 @@ namespace ZalriTra.KzdLib.Foundation {
 			Action<T> remover = (t)=>{list.Remove(t);};
 			{
 				// Each range becomes an add event at Start and a remove event at End. Events sort
-				// by time, then by Time2, then by Order, so at one instant adds (0) come before
+				// by time, then by Order, then by Time2, so at one instant adds (0) come before
 				// removes of spans (2), and removes of points (3) come last.
 				var sortedRangeOwners = rangeOwners.SelectMany((o) => {
 					var range = toRange(o);
@@ -261,7 +261,7 @@ namespace ZalriTra.KzdLib.Foundation {
 							new{Time = range.End,Time2 = DateTime.MinValue,Entity = o,Order = 3,Action = remover},
 						};
 					}
-				}).OrderBy((p) => p.Time).ThenBy((p) => p.Time2).ThenBy((p) => p.Order);
+				}).OrderBy((p) => p.Time).ThenBy((p) => p.Order).ThenBy((p) => p.Time2);
 				using(var enumerator = sortedRangeOwners.GetEnumerator()) {
 					if(enumerator.MoveNext()) {
 						var prev = enumerator.Current;

@@ -34,7 +34,7 @@ namespace ZalriTra.KzdLib.Foundation
 
         /// <summary>
         /// Expects ranges ordered by descending start. A range that overlaps or ends exactly at the
-        /// current start is folded in, keeping the earlier start and the current end.
+        /// current start is folded in, keeping the earlier start and the later end.
         /// </summary>
         public static IEnumerable<DateTimeRange> MergeForward(this IEnumerable<DateTimeRange> ranges)
         {
@@ -50,7 +50,7 @@ namespace ZalriTra.KzdLib.Foundation
                     // two pieces.
                     if (pre.IntersectsWith(next) || pre.Start == next.End)
                     {
-                        pre = new DateTimeRange(DateTimeExtensions.Min(next.Start, pre.Start), pre.End);
+                        pre = new DateTimeRange(DateTimeExtensions.Min(next.Start, pre.Start), DateTimeExtensions.Max(next.End, pre.End));
                     }
                     else
                     {

@@ -101,6 +101,11 @@ namespace ZalriTra.KzdLib.KzTools {
             while (true) {
 
                 DateTimeRange? accum = null;
+                DateTimeRange? before;
+                // The pass is repeated until accum stops changing, so a range that touches accum
+                // only after a later item has joined it is merged too.
+                do {
+                before = accum;
                 for (int i = 0 ; i < items.Count ;) {
                     var erange = items[i].GetNextRangeToFuture(start);
                     if (erange != null) {
@@ -127,6 +132,7 @@ namespace ZalriTra.KzdLib.KzTools {
                         items.RemoveAt(i);
                     }
                 }
+                } while (accum != before);
 
                 if (accum == null) break;
                 // Stops at the first block starting at or after range.End; a block that starts
@@ -151,6 +157,11 @@ namespace ZalriTra.KzdLib.KzTools {
             while (true) {
 
                 DateTimeRange? accum = null;
+                DateTimeRange? before;
+                // The pass is repeated until accum stops changing, so a range that touches accum
+                // only after a later item has joined it is merged too.
+                do {
+                before = accum;
                 for (int i = 0 ; i < items.Count ;) {
                     var erange = items[i].GetNextRangeToPast(start);
                     if (erange != null) {
@@ -172,6 +183,7 @@ namespace ZalriTra.KzdLib.KzTools {
                         items.RemoveAt(i);
                     }
                 }
+                } while (accum != before);
 
                 if (accum == null) break;
                 if (!(accum.Value.End >= range.Start)) break;

@@ -84,11 +84,11 @@ namespace ZalriTra.KzdLib.KzTools {
 		}
 
 		/// <summary>
-		/// Builds the path under the user's ApplicationData folder, ZALRITRA\Kouteizu\subFolder.
+		/// Builds the path under the user's LocalApplicationData folder, ZALRITRA\Kouteizu\subFolder.
 		/// The folder is not created here.
 		/// </summary>
 		private static string GetLocalAppDataFolder(string subFolder) {
-			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
 				"ZALRITRA", "Kouteizu", subFolder);
 		}
 

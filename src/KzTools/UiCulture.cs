@@ -58,12 +58,14 @@ namespace ZalriTra.KzdLib.KzTools
       int primaryLangId;
       if (langId == 0)
       {
-        primaryLangId = GetUiLangIdLocalMachine();
+        primaryLangId = langId = GetUiLangIdLocalMachine();
         // The OS UI language is consulted only when both stored settings are 0. Only Japanese and
-        // English are mapped directly here; anything else falls through to the search below.
+        // English are mapped directly here; anything else falls through to the search below with
+        // the UI culture's LCID.
         if (primaryLangId == 0)
         {
           var uiCultureLcid = System.Globalization.CultureInfo.CurrentUICulture.LCID;
+          primaryLangId = langId = uiCultureLcid;
           if (PRIMARYLANGID(uiCultureLcid) == 17)
           {
             return JapaneseCulture;

@@ -60,6 +60,7 @@ namespace ZalriTra.KzdLib.Tests
             Assert.Equal("0-8 12-13 14-24", S(new[] { R(8, 12), R(13, 14) }.InvertForward(Window)));
             Assert.Equal("16-24 0-12", S(new[] { R(14, 16), R(12, 15) }.InvertBackward(Window)));
             Assert.Equal("16-24 0-12", S(new[] { R(14, 16), R(12, 14) }.InvertBackward(Window)));
+            Assert.Equal("17-24 0-12", S(new[] { R(14, 16), R(12, 17) }.InvertBackward(Window)));
             Assert.Equal("0-24", S(new DateTimeRange[0].InvertBackward(Window)));
         }
 
@@ -71,6 +72,8 @@ namespace ZalriTra.KzdLib.Tests
             Assert.Equal("0-2 2-2 2-4 4-6", S(groups.Select(g => g.Key)));
             Assert.Equal(new[] { 1, 3, 2, 1 }, groups.Select(g => g.Count()));
             Assert.Equal(R(2, 6), groups[3].Single());
+            // Narrow first: the point at 2 still sees the span that starts with it.
+            Assert.Equal(new[] { 1, 3, 2, 1 }, DateTimeRange.GroupByRange(owners, r => r, true).Select(g => g.Count()));
 
             var windowed = DateTimeRange.GroupByWindow(new[] { R(0, 4), R(4, 6), R(6, 8) }, r => r, new[] { R(0, 3), R(3, 6) }).ToList();
             Assert.Equal("0-4", S(windowed[0]));

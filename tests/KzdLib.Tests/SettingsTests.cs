@@ -79,7 +79,7 @@ namespace ZalriTra.KzdLib.Tests
         [Fact]
         public void OptionFolderComesFromOverrideRegistryOrDefault()
         {
-            var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             Assert.Equal(Path.Combine(appData, "ZALRITRA", "Kouteizu", "option"), KouteizuFolders.GetOptionFolder());
             Assert.Equal("", KouteizuFolders.GetDefaultFolder(KouteizuFolders.DIR_REFERENCE));
             WithValue(LocalMachine32(), KouteizuFolders.DIR_OPTION, "/srv/option", () =>
@@ -105,6 +105,7 @@ namespace ZalriTra.KzdLib.Tests
                 Assert.Equal("ja", UiCulture.GetUICulture().TwoLetterISOLanguageName);
                 WithValue(Registry.CurrentUser, "UI_LANGID", 2052, () => Assert.Equal("zh-CN", UiCulture.GetUICulture().Name));
             });
+            WithValue(LocalMachine32(), "UI_LANGID", 3076, () => Assert.Equal("zh-HK", UiCulture.GetUICulture().Name));
             Assert.Equal(0x11, UiCulture.PRIMARYLANGID(1041));
             Assert.Equal(9, UiCulture.PRIMARYLANGID(1033));
             var exe = new FileInfo("/opt/kz/kouteizu.exe");
