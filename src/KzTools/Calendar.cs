@@ -45,13 +45,13 @@ namespace ZalriTra.KzdLib.KzTools {
             var tableA_WPNDEF = dataSet.Tables["A_WPNDEF"];
             var tableA_WPN = dataSet.Tables["A_WPN"];
 
-            var c1 = tableA_WPNDEF.Rows.OfType<DataRow>().Select(row => new Calendar(
+            var headerCalendars = tableA_WPNDEF.Rows.OfType<DataRow>().Select(row => new Calendar(
                 (int)  (row["WNUM"]?.GetType() == typeof(int) ? row["WNUM"] : 0),
                 row["WDES"] as string));
 
             // keyed by wpn.
-            // c1 can not be null now.
-            var m1 = c1.ToDictionary(c => c.Number);
+            // headerCalendars can not be null now.
+            var calendarsByNumber = headerCalendars.ToDictionary(c => c.Number);
 
             
             // keyed by wpn.
@@ -59,12 +59,12 @@ namespace ZalriTra.KzdLib.KzTools {
             var items = rawItems.ToLookup(ci => ci.CalendarNumber);
             // Items are sorted by DateFrom then DateUntil per calendar; the range generators do
             // not depend on this order.
-            var m2 = items.ToDictionary(kv => kv.Key, kv => kv.OrderBy(ci => ci.DateFrom).ThenBy(ci => ci.DateUntil).ToList());
+            var itemsByNumber = items.ToDictionary(kv => kv.Key, kv => kv.OrderBy(ci => ci.DateFrom).ThenBy(ci => ci.DateUntil).ToList());
 
 
             // A full outer join keeps calendars that have items but no header row, and headers
             // that have no items.
-            var calendars = m1.FullOuterJoin(m2)
+            var calendars = calendarsByNumber.FullOuterJoin(itemsByNumber)
                 .Select(tpl => {
                     int key = tpl.Item1;
                     Calendar calendar = tpl.Item2;
@@ -107,24 +107,24 @@ namespace ZalriTra.KzdLib.KzTools {
                 do {
                 before = accum;
                 for (int i = 0 ; i < items.Count ;) {
-                    var erange = items[i].GetNextRangeToFuture(start);
-                    if (erange != null) {
-                        var drange = erange.Value;
+                    var nextRange = items[i].GetNextRangeToFuture(start);
+                    if (nextRange != null) {
+                        var itemRange = nextRange.Value;
                         if (accum != null) {
                             // Touching ranges merge too, so 08:00-12:00 and 12:00-13:00 come out
                             // as 08:00-13:00 and no zero-length working gap appears between them.
-                            if (drange.IntersectsWith(accum.Value) || drange.End == accum.Value.Start || drange.Start == accum.Value.End) {
-                                accum = accum.Value.Union(drange);
+                            if (itemRange.IntersectsWith(accum.Value) || itemRange.End == accum.Value.Start || itemRange.Start == accum.Value.End) {
+                                accum = accum.Value.Union(itemRange);
                             }
-                            else if (drange.End < accum.Value.Start) {
+                            else if (itemRange.End < accum.Value.Start) {
                                 // A range that lies wholly before the current one replaces it, so
                                 // the earliest block wins; a later, separate range is ignored
                                 // until a following pass.
-                                accum = drange;
+                                accum = itemRange;
                             }
                         }
                         else {
-                            accum = drange;
+                            accum = itemRange;
                         }
                         ++i;
                     }
@@ -163,19 +163,19 @@ namespace ZalriTra.KzdLib.KzTools {
                 do {
                 before = accum;
                 for (int i = 0 ; i < items.Count ;) {
-                    var erange = items[i].GetNextRangeToPast(start);
-                    if (erange != null) {
-                        var drange = erange.Value;
+                    var nextRange = items[i].GetNextRangeToPast(start);
+                    if (nextRange != null) {
+                        var itemRange = nextRange.Value;
                         if (accum != null) {
-                            if (drange.IntersectsWith(accum.Value) || drange.End == accum.Value.Start || drange.Start == accum.Value.End) {
-                                accum = accum.Value.Union(drange);
+                            if (itemRange.IntersectsWith(accum.Value) || itemRange.End == accum.Value.Start || itemRange.Start == accum.Value.End) {
+                                accum = accum.Value.Union(itemRange);
                             }
-                            else if (drange.Start >= accum.Value.End) {
-                                accum = drange;
+                            else if (itemRange.Start >= accum.Value.End) {
+                                accum = itemRange;
                             }
                         }
                         else {
-                            accum = drange;
+                            accum = itemRange;
                         }
                         ++i;
                     }

@@ -358,21 +358,21 @@ namespace ZalriTra.KzdLib.KzTools
             // Constraints are only collected during the walk. They are projected after every bar
             // exists, because both ends must already be mapped. The HashSet keeps a constraint
             // reached from both of its bars from being copied twice.
-            var srcNodesHs = new HashSet<Constraint>();
+            var constraintsStorage = new HashSet<Constraint>();
             var mapResult = new ProjectionResult();
-            Project(destParentNode, srcNodes, srcNodesHs, mapResult, canceller);
-            foreach( var constraint in srcNodesHs ) {
+            Project(destParentNode, srcNodes, constraintsStorage, mapResult, canceller);
+            foreach( var constraint in constraintsStorage ) {
                 // A constraint is copied only when both of its bars were projected. Links to bars
                 // outside the copied set are dropped.
-                ActivityBar srcActivityBar = mapResult.ActivityBarMap.GetValueOrDefault(constraint.Precedence, (ActivityBar)null), destActivityBar = mapResult.ActivityBarMap.GetValueOrDefault(constraint.Subsequent, (ActivityBar)null);
+                ActivityBar destPrecedence = mapResult.ActivityBarMap.GetValueOrDefault(constraint.Precedence, (ActivityBar)null), destSubsequent = mapResult.ActivityBarMap.GetValueOrDefault(constraint.Subsequent, (ActivityBar)null);
                 //Check propriety.
-                if(srcActivityBar == null || destActivityBar == null) { continue; }
-                var constraint2 = ProjectConstraint(constraint, srcActivityBar, destActivityBar);
+                if(destPrecedence == null || destSubsequent == null) { continue; }
+                var projectedConstraint = ProjectConstraint(constraint, destPrecedence, destSubsequent);
                 // A custom ProjectConstraint returns null to skip a constraint; skipped
                 // constraints get no map entry and no notification.
-                if(constraint2 != null) {
-                    mapResult.ConstraintMap[constraint] = constraint2;
-                    ConstraintProjected.Invoke(constraint, constraint2);
+                if(projectedConstraint != null) {
+                    mapResult.ConstraintMap[constraint] = projectedConstraint;
+                    ConstraintProjected.Invoke(constraint, projectedConstraint);
                 }
             }
 
@@ -415,19 +415,19 @@ namespace ZalriTra.KzdLib.KzTools
                         var projected = abar.IsGroupBar() ? GroupBarProjected : abar.IsMilestone() ? MilestoneProjected : TaskBarProjected;
                         // A null bar from a custom projector skips its resource bars and
                         // constraints and gives no notification.
-                        var srcActivityBar2 = projector(abar, projectedNode);
-                        if(srcActivityBar2 != null) {
+                        var projectedActivityBar = projector(abar, projectedNode);
+                        if(projectedActivityBar != null) {
                             foreach( var rbar in abar.ResourceBars.ToList() ) {
                                 // Index -1 appends each resource bar, keeping the source order.
-                                var projectedResource = ProjectResourceBar(rbar, -1, srcActivityBar2);
+                                var projectedResource = ProjectResourceBar(rbar, -1, projectedActivityBar);
                                 if(projectedResource != null) {
                                     ResourceBarProjected(rbar, projectedResource);
                                 }
                             }
                             // Mapping is recorded before the callback, so handlers already see the
                             // bar in ActivityBarMap.
-                            mapResult.ActivityBarMap[abar] = srcActivityBar2;
-                            projected(abar, srcActivityBar2);
+                            mapResult.ActivityBarMap[abar] = projectedActivityBar;
+                            projected(abar, projectedActivityBar);
                             foreach( var constraint in constraintList ) {
                                 constraintsStorage.Add(constraint);
                             }
