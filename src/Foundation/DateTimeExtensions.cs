@@ -127,11 +127,11 @@ namespace ZalriTra.KzdLib.Foundation
     }
     public static DateTime CeilingMinute(this DateTime dt)
     {
-      return dt.Ceiling(TimeSpan.TicksPerSecond * 60);
+      return dt.Ceiling(TimeSpan.TicksPerMinute);
     }
     public static DateTime FloorMinute(this DateTime dt)
     {
-      return dt.Floor(TimeSpan.TicksPerSecond * 60);
+      return dt.Floor(TimeSpan.TicksPerMinute);
     }
     /// <summary>
     /// Rounds up to the next multiple of measureTick; a value already on a boundary is returned

@@ -584,7 +584,7 @@ namespace ZalriTra.KzdLib.Foundation
 
                     if (accept.Item2 == CalculationPathStatus.Fixed)
                     {
-                        var __ = lastStepAtNode(accept.Item1, node);
+                        lastStepAtNode(accept.Item1, node);
                         // The index is not advanced, since removal shifts the next node into slot
                         // i.
                         unprocessedQueue.RemoveAt(i);

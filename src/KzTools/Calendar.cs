@@ -339,7 +339,7 @@ namespace ZalriTra.KzdLib.KzTools {
             this.TimeTo = timeTo;
             this.DayOfWeek = dayOfWeek;
             // An item covering 0h to 24h is a holiday; any other time window is a rest.
-            this.CalendarItemType = (this.TimeFrom == TimeSpan.FromDays(0d) && this.TimeTo == TimeSpan.FromDays(1d)) ? CalendarItemType.Holiday : CalendarItemType.Rest;
+            this.CalendarItemType = (this.TimeFrom == TimeSpan.Zero && this.TimeTo == TimeSpan.FromDays(1d)) ? CalendarItemType.Holiday : CalendarItemType.Rest;
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace ZalriTra.KzdLib.KzTools {
                 calendarNumber : (int)(row["WNUM"]?.GetType() == typeof(int) ? row["WNUM"] : 0),
                 dateFrom : (DateTime) (row["dateFrom"]?.GetType() == typeof(DateTime) ? row["dateFrom"] : DateTime.MinValue),
                 dateUntil : (DateTime)(row["dateUntil"]?.GetType() == typeof(DateTime) ? row["dateUntil"] : DateTime.MaxValue),
-                timeFrom : ToTimeSpan(row["timeFrom"] as string, TimeSpan.FromHours(0d)),
+                timeFrom : ToTimeSpan(row["timeFrom"] as string, TimeSpan.Zero),
                 timeTo : ToTimeSpan(row["timeUntil"] as string, TimeSpan.FromHours(24d)),
                 dayOfWeek : ToDayOfWeek(row["szDayOfWeek"] as string));
         }
