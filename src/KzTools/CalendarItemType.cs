@@ -1,6 +1,5 @@
 namespace ZalriTra.KzdLib.KzTools
 {
-    #region core enum
     /// <summary>
     /// 休日or祭日
     /// </summary>
@@ -15,6 +14,5 @@ namespace ZalriTra.KzdLib.KzTools
         /// </summary>
         Holiday
     }
-    #endregion
 
 }
